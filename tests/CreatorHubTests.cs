@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -38,7 +39,13 @@ public class CreatorHubTests
     static Control OnDashboard(Form form)
     {
         return form.Controls.Cast<Control>().FirstOrDefault(control => control.GetType().Name == "WebView2"
-            && (string)control.Invoke((Func<string>)(() => ((dynamic)control).CoreWebView2?.Source)) == Dashboard);
+            && OnView(control, view => (string)view?.Source) == Dashboard);
+    }
+
+    // Runs act on the WebView2's CoreWebView2, on the window's thread.
+    static T OnView<T>(Control web, Func<dynamic, T> act)
+    {
+        return (T)web.Invoke((Func<T>)(() => act(((dynamic)web).CoreWebView2)));
     }
 
     [Fact]
@@ -67,5 +74,34 @@ public class CreatorHubTests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
             File.Delete(file);
         }
+    }
+
+    [Fact]
+    public void HandsOnlyTheUsersHttpsLinksToOtherOriginsToTheBrowser()
+    {
+        // Mono's shell-execute runs a URL as a program on PATH, so each link gets a script at
+        // <folder>/<scheme>:/<host>/<path> that logs that it was handed to the browser.
+        var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        var log = Path.Combine(folder, "opened");
+        foreach (var link in new[] { "https:/elsewhere.example/redirect", "http:/elsewhere.example/plain", "https:/elsewhere.example/link", "https:/elsewhere.example/scripted", "https:/elsewhere.example/popup" })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, link)));
+            File.WriteAllText(Path.Combine(folder, link), "#!/bin/sh\necho \"$0\" >> " + log + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(folder, link)).WaitForExit();
+        }
+        Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
+        RunMain(OnDashboard, web =>
+        {
+            Func<string, bool, string> navigate = (uri, user) => OnView(web, view => { view.NavigateFromPage(uri, user); return (string)view.Source; });
+            const string News = "https://community-portal.example/news.html";
+            Assert.Equal(News, navigate(News, true));
+            Assert.Equal(News, navigate("https://elsewhere.example/redirect", false));
+            Assert.Equal(News, navigate("http://elsewhere.example/plain", true));
+            Assert.Equal(News, navigate("https://elsewhere.example/link", true));
+            Assert.True(OnView(web, view => (bool)view.RequestNewWindow("https://elsewhere.example/scripted", false)));
+            Assert.True(OnView(web, view => (bool)view.RequestNewWindow("https://elsewhere.example/popup", true)));
+            for (var wait = 0; (File.Exists(log) ? File.ReadAllLines(log).Length : 0) < 2 && wait < 100; wait++) Thread.Sleep(100);
+            Assert.Equal(new[] { "link", "popup" }, File.ReadAllLines(log).Select(Path.GetFileName).OrderBy(name => name));
+        });
     }
 }

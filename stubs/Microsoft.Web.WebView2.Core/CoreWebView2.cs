@@ -48,14 +48,28 @@ namespace Microsoft.Web.WebView2.Core
         public event EventHandler<CoreWebView2NewWindowRequestedEventArgs> NewWindowRequested;
         public event EventHandler SourceChanged;
 
-        /// <summary>The host's own navigation, which the runtime never marks as the user's.</summary>
+        // The host's own navigation, which the runtime never marks as the user's.
         public void Navigate(string uri)
         {
-            var navigation = new CoreWebView2NavigationStartingEventArgs { Uri = uri };
+            NavigateFromPage(uri, false);
+        }
+
+        // What a page raises for a link or a script's redirect.
+        public void NavigateFromPage(string uri, bool isUserInitiated)
+        {
+            var navigation = new CoreWebView2NavigationStartingEventArgs { Uri = uri, IsUserInitiated = isUserInitiated };
             NavigationStarting?.Invoke(this, navigation);
             if (navigation.Cancel) return;
             Source = uri;
             SourceChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        // What a page raises for a pop-up; whether it was handled. With no windows here, none opens.
+        public bool RequestNewWindow(string uri, bool isUserInitiated)
+        {
+            var request = new CoreWebView2NewWindowRequestedEventArgs { Uri = uri, IsUserInitiated = isUserInitiated };
+            NewWindowRequested?.Invoke(this, request);
+            return request.Handled;
         }
     }
 }
