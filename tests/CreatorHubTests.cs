@@ -85,9 +85,10 @@ public class CreatorHubTests
         var log = Path.Combine(folder, "opened");
         foreach (var link in new[] { "https:/elsewhere.example/redirect", "http:/elsewhere.example/plain", "https:/elsewhere.example/link", "https:/elsewhere.example/scripted", "https:/elsewhere.example/popup" })
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(folder, link)));
-            File.WriteAllText(Path.Combine(folder, link), "#!/bin/sh\necho \"$0\" >> " + log + "\n");
-            Process.Start("chmod", "+x " + Path.Combine(folder, link)).WaitForExit();
+            var script = Path.Combine(folder, link);
+            Directory.CreateDirectory(Path.GetDirectoryName(script));
+            File.WriteAllText(script, "#!/bin/sh\necho \"$0\" >> " + log + "\n");
+            Process.Start("chmod", "+x " + script).WaitForExit();
         }
         Environment.SetEnvironmentVariable("PATH", folder + ":" + Environment.GetEnvironmentVariable("PATH"));
         RunMain(OnDashboard, web =>
