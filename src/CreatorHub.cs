@@ -62,6 +62,8 @@ internal static class CreatorHub
         var name = new AssemblyName(args.Name).Name;
         // Returning null for every other name lets the default probing handle it.
         if (name != "Microsoft.Web.WebView2.Core" && name != "Microsoft.Web.WebView2.WinForms") return null;
+        // A second copy's types would not match the first's.
+        foreach (var loaded in AppDomain.CurrentDomain.GetAssemblies()) if (loaded.GetName().Name == name) return loaded;
         using (var input = Resource(name + ".dll"))
         using (var output = new MemoryStream())
         {
