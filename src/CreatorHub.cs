@@ -120,11 +120,11 @@ internal static class CreatorHub
                         // user clicks open outside.
                         if (navigation.IsUserInitiated) OpenInBrowser(navigation.Uri);
                     };
-                    web.CoreWebView2.NewWindowRequested += delegate(object view, CoreWebView2NewWindowRequestedEventArgs navigation)
+                    web.CoreWebView2.NewWindowRequested += delegate(object view, CoreWebView2NewWindowRequestedEventArgs popup)
                     {
                         // Marking every popup handled keeps WebView2 from opening its own window.
-                        navigation.Handled = true;
-                        if (navigation.IsUserInitiated) OpenInBrowser(navigation.Uri);
+                        popup.Handled = true;
+                        if (popup.IsUserInitiated) OpenInBrowser(popup.Uri);
                     };
                     web.Source = Dashboard;
                 }
